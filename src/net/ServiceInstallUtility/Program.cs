@@ -22,13 +22,13 @@ namespace ServiceInstallUtility
             list.AddRange(args);
             List<string> installArgs = new List<string>();
             List<string> serviceStatusArgs = new List<string>();
-            int startPosOfState = 0x7fffffff;
+            int startPosOfState = int.MaxValue;
             if (list.Contains(scCommand))
             {
                 startPosOfState = list.IndexOf(scCommand);
                 serviceStatusArgs = list.GetRange(startPosOfState + 1, (list.Count - startPosOfState) - 1);
             }
-            if (startPosOfState == 0x7fffffff)
+            if (startPosOfState == int.MaxValue)
             {
                 installArgs = list;
             }
@@ -71,7 +71,7 @@ namespace ServiceInstallUtility
             {
                 using (Process process = Process.Start(info))
                 {
-                    process.WaitForExit(0xea60);
+                    process.WaitForExit(60000);
                     if (process.ExitCode != 0)
                     {
                         return false;
