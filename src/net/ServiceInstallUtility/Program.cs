@@ -40,8 +40,8 @@ namespace ServiceInstallUtility
             if (installArgs.Count > 0)
             {
                 string arguments = ConvertArgsToString(installArgs);
-                string filePath = Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "InstallUtil.exe");
-                if (!ExecuteCommand(filePath, arguments))
+                string installUtilPath = Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "InstallUtil.exe");
+                if (!ExecuteCommand(installUtilPath, arguments))
                 {
                     exitCode = -1;
                 }
@@ -58,13 +58,13 @@ namespace ServiceInstallUtility
             return exitCode;
         }
 
-        private static bool ExecuteCommand(string exePath, string command)
+        private static bool ExecuteCommand(string exePath, string arguments)
         {
             if (!File.Exists(exePath))
             {
                 return false;
             }
-            ProcessStartInfo info = new ProcessStartInfo(exePath, command);
+            ProcessStartInfo info = new ProcessStartInfo(exePath, arguments);
             info.CreateNoWindow = true;
             info.UseShellExecute = false;
             try
